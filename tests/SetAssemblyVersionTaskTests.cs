@@ -14,6 +14,9 @@ namespace NAnt.Contrib.Tests
         private readonly string _directory = Directory.CreateTempSubdirectory().FullName;
         private readonly SetAssemblyVersionTask _task = new SetAssemblyVersionTask();
 
+        /// <summary>
+        /// Gives the task a project whose base directory is the new temporary directory.
+        /// </summary>
         public SetAssemblyVersionTaskTests()
         {
             _task.Project = new Project(_directory);
