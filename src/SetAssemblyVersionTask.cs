@@ -163,7 +163,8 @@ namespace NAnt.Contrib.Tasks
             Regex regEx = new Regex(_mask);
             if (null != regEx)
             {
-                Match match = regEx.Match(versionString);
+                // The search starts at the assembly version attribute when the file has one.
+                Match match = regEx.Match(versionString, Math.Max(0, versionString.IndexOf(_assemblyVersion, StringComparison.Ordinal)));
                 Log(Level.Info, LogPrefix + "Match assembly version length:'{0}'", match.Groups.Count);
 
                 if (null == match || !match.Success) throw new BuildException(string.Format(CultureInfo.InvariantCulture, "Invalid build number string {0}.", versionString), Location);
@@ -179,8 +180,9 @@ namespace NAnt.Contrib.Tasks
 
                 Log(Level.Info, LogPrefix + "Match assembly version length\t" + match.Groups[0].Value + "\n" + v1);
 
-                // Returns the whole matched text of the first match in the file. This is the exact
-                // string that WriteVersionString searches for.
+                // Returns the whole matched text of the first match from the attribute on, or in the
+                // whole file when it has none. This is the exact string that WriteVersionString
+                // searches for.
                 return (match.Groups[0].Value);
             }
 

@@ -43,12 +43,13 @@ namespace NAnt.Contrib.Tests
         }
 
         /// <summary>
-        /// Given attributes stamp every occurrence in the named file and set the prefixed property.
+        /// Given attributes stamp every occurrence of the attribute's version in the named file, not
+        /// an earlier version in a comment, and set the prefixed property.
         /// </summary>
         [Fact]
         public void GivenAttributesRewriteEveryOccurrenceAndSetVersion()
         {
-            string text = "using System.Reflection;\n[assembly: AssemblyVersion(\"{0}\")]\n[assembly: AssemblyFileVersion(\"{0}\")]\n";
+            string text = "// Runtime Version:4.0.30319.42000\nusing System.Reflection;\n[assembly: AssemblyVersion(\"{0}\")]\n[assembly: AssemblyFileVersion(\"{0}\")]\n";
             File.WriteAllText(Path.Combine(_directory, "AssemblyInfo.cs"), string.Format(text, "1.2.*"));
             _task.Path = "AssemblyInfo.cs";
             _task.Major = "2";
