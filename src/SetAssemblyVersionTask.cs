@@ -111,11 +111,11 @@ namespace NAnt.Contrib.Tasks
         /// </summary>
         protected override void ExecuteTask()
         {
-            string v = SetVersionNumber();
+            string version = SetVersionNumber();
             // With the default prefix the property is "sys.version". An empty prefix is stored as
             // null, which concatenates as nothing, so the property becomes "version".
-            Project.Properties[Prefix + "version"] = v;
-            Log(Level.Info, LogPrefix + "Build number '{0}'.", v);
+            Project.Properties[Prefix + "version"] = version;
+            Log(Level.Info, LogPrefix + "Build number '{0}'.", version);
         }
 
         private string ReadVersionString()
@@ -157,28 +157,28 @@ namespace NAnt.Contrib.Tasks
                 throw new BuildException(string.Format(CultureInfo.InvariantCulture, "Unable to write version number to {0}.", Path), Location,e);
             }
         }
-        private string ParseVersionString(string versionString)
+        private string ParseVersionString(string content)
         {
             //Parse assembly version numbers from file
             Regex regEx = new Regex(_mask);
             if (null != regEx)
             {
                 // The search starts at the assembly version attribute when the file has one.
-                Match match = regEx.Match(versionString, Math.Max(0, versionString.IndexOf(_assemblyVersion, StringComparison.Ordinal)));
+                Match match = regEx.Match(content, Math.Max(0, content.IndexOf(_assemblyVersion, StringComparison.Ordinal)));
                 Log(Level.Info, LogPrefix + "Match assembly version length:'{0}'", match.Groups.Count);
 
-                if (null == match || !match.Success) throw new BuildException(string.Format(CultureInfo.InvariantCulture, "Invalid build number string {0}.", versionString), Location);
+                if (null == match || !match.Success) throw new BuildException(string.Format(CultureInfo.InvariantCulture, "Invalid build number string {0}.", content), Location);
                 // Groups.Count counts the whole match plus the five groups, so a successful match
                 // of this pattern gives 6.
-                if (_maskMatchCount != match.Groups.Count) throw new BuildException(string.Format(CultureInfo.InvariantCulture, "Invalid build number string {0}.", versionString), Location);
+                if (_maskMatchCount != match.Groups.Count) throw new BuildException(string.Format(CultureInfo.InvariantCulture, "Invalid build number string {0}.", content), Location);
 
-                string v1 = match.Groups[1].Value;
+                string groups = match.Groups[1].Value;
                 for (int index = 2; index < match.Groups.Count; index++)
                 {
-                    v1 += ":" + match.Groups[index].Value;
+                    groups += ":" + match.Groups[index].Value;
                 }
 
-                Log(Level.Info, LogPrefix + "Match assembly version length\t" + match.Groups[0].Value + "\n" + v1);
+                Log(Level.Info, LogPrefix + "Match assembly version length\t" + match.Groups[0].Value + "\n" + groups);
 
                 // Returns the whole matched text of the first match from the attribute on, or in the
                 // whole file when it has none. This is the exact string that WriteVersionString
@@ -195,12 +195,12 @@ namespace NAnt.Contrib.Tasks
         /// </summary>
         private string SetVersionNumber()
         {
-            string _strVersionToReplace = ReadVersionString();
-            string _oldVersionString = ParseVersionString(_strVersionToReplace);
-            string _newVersionString = string.Format(CultureInfo.InvariantCulture, "{0}.{1}.{2}.{3}", this.Major, this.Minor, this.Build, this.Revision);
+            string content = ReadVersionString();
+            string oldVersionString = ParseVersionString(content);
+            string newVersionString = string.Format(CultureInfo.InvariantCulture, "{0}.{1}.{2}.{3}", this.Major, this.Minor, this.Build, this.Revision);
             
-            WriteVersionString(_oldVersionString,_newVersionString);
-            return _newVersionString;
+            WriteVersionString(oldVersionString,newVersionString);
+            return newVersionString;
         }
     }
 }
